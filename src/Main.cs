@@ -106,6 +106,7 @@ public class Main : MonoBehaviour {
 		}
 		else {
 			camera.transform.position = cameraPosition;
+			isCameraInitialized = true;
 		}
 		camera.transform.LookAt(player.transform);
 		
@@ -151,6 +152,7 @@ public class Main : MonoBehaviour {
 				// again.
 				if (!wasTitleDisplayedAlready) {
 					textTitle.text = getFormattedLevelName(terrain.name);
+					wasTitleDisplayedAlready = true;
 					
 					timeTitleDisplayed = Time.time;
 					

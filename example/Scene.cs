@@ -47,12 +47,10 @@ public static class Scene {
 		float[] heights = new float[terrain.cols * terrain.rows];
 		for (int row = 0; row < terrain.rows; row++) {
 			for (int col = 0; col < terrain.cols; col++) {
-				if (__map[row][col] == 'x') {
-					heights[col + row * terrain.cols] = TiledTerrain.TERRAIN_STEP_HEIGHT;
+				bool deadly = __map[row][col] == 'x';
+				heights[col + row * terrain.cols] = (deadly ? 1 : __map[row][col] - '0') * TiledTerrain.TERRAIN_STEP_HEIGHT;
+				if (deadly) {
 					terrain.setTileMaterial(col, row, 7);
-				}
-				else {
-					heights[col + row * terrain.cols] = (__map[row][col] - '0') * TiledTerrain.TERRAIN_STEP_HEIGHT;
 				}
 			}
 		}

@@ -68,8 +68,8 @@ public class Main : MonoBehaviour {
 			(TiledTerrain)GameObject.Find("TerrainEnd").GetComponent(typeof(TiledTerrain)),			
 		};
 		
-		// One counter per entry in levels; keep the two sizes equal.
-		movesPerformed = new int[7];
+		// One counter per entry in levels.
+		movesPerformed = new int[levels.Length];
 		
 		soundEnemyMove = new SfxrSynth();
 		soundEnemyMove.parameters.SetSettingsString("2,,0.0319,0.3049,0.1497,0.32,,,,,,0.486,0.5524,,,,,,1,,,,,0.5");
@@ -159,13 +159,13 @@ public class Main : MonoBehaviour {
 					// The last entry is the end screen, so it lists move counts for all previous
 					// levels.
 					if (currentLevel == levels.Length -1) {
-						string tempText = string.Empty;
+						string scoreText = string.Empty;
 						for (int i=0; i<levels.Length -1; i++) {
 
-							if (i > 0) { tempText += "\r\n"; }
-							tempText += getFormattedLevelName(levels[i].name + "  " + movesPerformed[i] + " moves");
+							if (i > 0) { scoreText += "\r\n"; }
+							scoreText += getFormattedLevelName(levels[i].name + "  " + movesPerformed[i] + " moves");
 						}
-						textScore.text = tempText;
+						textScore.text = scoreText;
 					}
 				}
 			break;
@@ -243,16 +243,16 @@ public class Main : MonoBehaviour {
 			
 				// Set to true when an enemy is still acting, so the phase ends only once all are
 				// idle.
-				bool doneWaiting = false;
+				bool isAnyEnemyActing = false;
 			
 				for (int i=0; i<enemies.Count; i++) {
 					if (enemies[i].isActing) {
-						doneWaiting = true;
+						isAnyEnemyActing = true;
 						break;
 					}
 				}
 				
-				if (!doneWaiting) {
+				if (!isAnyEnemyActing) {
 					state = State.WAITING_FOR_ENEMY_AFTER;
 				}
 				

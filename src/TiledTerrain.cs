@@ -446,23 +446,23 @@ public class TiledTerrain : MonoBehaviour {
 			}
 		}
 
-		// maxHeight ends holding the lowest vertex y and minHeight the highest, so map receives
+		// minHeight ends holding the lowest vertex y and maxHeight the highest, so map receives
 		// the terrain's y span with the lowest point first. Neither is touched when the mesh has
 		// no vertices.
-		float maxHeight = float.PositiveInfinity;
-		float minHeight = float.NegativeInfinity;
+		float minHeight = float.PositiveInfinity;
+		float maxHeight = float.NegativeInfinity;
 
 		for(int i = 0; i < vertices.Count; i++) {
-			if(vertices[i].y < maxHeight)
-				maxHeight = vertices[i].y;
-			if(vertices[i].y > minHeight)
+			if(vertices[i].y < minHeight)
 				minHeight = vertices[i].y;
+			if(vertices[i].y > maxHeight)
+				maxHeight = vertices[i].y;
 		}
 		Color32[] colors = new Color32[vertices.Count];
 		for(int i = 0; i < vertices.Count; i++) {
 			// With map from the lowest y to 0 and the highest to 1, the floor at y 0 takes
 			// _bottomColor and the tallest top takes _topColor.
-			colors[i] = Color.Lerp(_bottomColor, _topColor, MathUtils.map(vertices[i].y, maxHeight, minHeight, 0, 1));
+			colors[i] = Color.Lerp(_bottomColor, _topColor, MathUtils.map(vertices[i].y, minHeight, maxHeight, 0, 1));
 		}
 
 		// Clearing first keeps the old triangle indices from pointing past the end of a shorter

@@ -56,10 +56,10 @@ public class EnemyTurner : Enemy {
 			
 			if (rotation != newRotation) {
 				
-				int dDiff = Math.Abs(newRotation - rotation);
+				int rotationDifference = Math.Abs(newRotation - rotation);
 				// Chooses +1 or -1 by the shorter way round, e.g. from 3 to 0 the gap is 3 so it
 				// turns +1.
-				if (((newRotation > rotation) && (dDiff < 3)) || ((newRotation < rotation) && (dDiff > 2))) {
+				if (((newRotation > rotation) && (rotationDifference < 3)) || ((newRotation < rotation) && (rotationDifference > 2))) {
 					turn(1);
 				}
 				else {

@@ -31,6 +31,6 @@ public class ExitMarker : Actor {
 		child.Rotate(new Vector3(0, 0, Time.deltaTime * rotateDegreesPerSecond * -0.9f));
 		child.localScale = new Vector3(s3, s3, s3);
 		
-		transform.rotation = Quaternion.Euler(0, 0, 0);
+		transform.rotation = Quaternion.identity;
 	}
 }

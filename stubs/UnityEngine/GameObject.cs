@@ -59,7 +59,7 @@ namespace UnityEngine {
 	public class Transform : Component {
 
 		public Vector3 position;
-		public Quaternion rotation = Quaternion.Euler(0, 0, 0);
+		public Quaternion rotation = Quaternion.identity;
 		public Vector3 localScale = new Vector3(1, 1, 1);
 		public Transform parent;
 

@@ -38,6 +38,8 @@ namespace UnityEngine {
 
 		public float x, y, z, w;
 
+		public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
+
 		public Quaternion(float __x, float __y, float __z, float __w) {
 			x = __x;
 			y = __y;
